@@ -10,6 +10,46 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
 
+// ── Start ─────────────────────────────────────────────────────────────────────
+
+var builder = WebApplication.CreateBuilder(args);
+builder.Services.AddDbContext<BitcashDbContext>(o =>
+    o.UseNpgsql(builder.Configuration.GetConnectionString("Bitcash")));
+builder.Services.AddSingleton(builder.Configuration.GetSection("Bitcash").Get<BitcashSettings>()!);
+builder.Services.AddScoped<WalletSyncService>();
+builder.Services.AddHttpClient();
+builder.Services.ConfigureHttpJsonOptions(o =>
+    o.SerializerOptions.PropertyNamingPolicy = new LowerCaseNamingPolicy());
+
+var app = builder.Build();
+SchemaSetup.EnsureCreated(app.Services);
+
+app.MapGet("/api/wallets/{walletId}/auth-tokens",
+    async (int walletId, BitcashDbContext db, IServiceScopeFactory scopes) =>
+{
+    var wallet = await db.Wallets.FindAsync(walletId);
+    if (wallet is null)
+        return Results.NotFound();
+
+    var tokens = await db.WalletAuthTokens.Where(t => t.WalletId == walletId).ToListAsync();
+
+    // Fire-and-forget: the sync runs in a scope of its own, so it outlives this request.
+    _ = Task.Run(async () =>
+    {
+        using var scope = scopes.CreateScope();
+        var services = scope.ServiceProvider;
+        await AuthTokenSync.SyncAuthTokensAsync(wallet,
+            services.GetRequiredService<BitcashDbContext>(),
+            services.GetRequiredService<BitcashSettings>(),
+            services.GetRequiredService<WalletSyncService>(),
+            services.GetRequiredService<IHttpClientFactory>());
+    });
+
+    return Results.Ok(tokens);
+});
+
+app.Run();
+
 // ── Naming policy ─────────────────────────────────────────────────────────────
 
 sealed class LowerCaseNamingPolicy : JsonNamingPolicy

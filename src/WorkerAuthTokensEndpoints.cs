@@ -1,5 +1,6 @@
 using System.Net.Http.Json;
 using BitcashService.Data.Entities;
+using CloudflareWorker.Models;
 using Microsoft.EntityFrameworkCore;
 
 /// <summary>

@@ -1,0 +1,6 @@
+namespace BitcashService;
+
+public class BitcashSettings
+{
+    public string WorkerBaseUrl { get; set; } = "";
+}
